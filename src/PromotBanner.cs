@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 using PromotSystem;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 namespace PromotSystem
 {

@@ -29,6 +29,8 @@ namespace PromotSystem
       RectangleHouseAd,
       FullScreenHouseAd,
 	    ShortVideo,	
+      Banner,
+      Image,
   }
 
 
