@@ -14,7 +14,7 @@ namespace PromotSystem {
 		const string addressHeader = "https";
 		const string addressIP = "promo-server.example";
 		const string port = "8090";
-		static string address { get {return addressHeader + "://" + addressIP + ":" + port; } }
+		public static string address = addressHeader + "://" + addressIP + ":" + port;
 
 		const string appSecretId = "YOUR_APP_SECRET_ID";//online
 		const string appKey = "YOUR_APP_KEY"; //online
