@@ -275,9 +275,7 @@ namespace PromotSystem
                 TriggerOrientationChangeEvent();
                 PromotDebug.Log(
                     string.Format(" Ignore SetCanvasOrientation : {0}", target));
-                // yield return null only waits a frame; it does not end the coroutine. After it,
-                // the swap still runs with the clamped value.
-                yield return null;
+                yield break;
             }
 
             inChangeCanvasOrientation = true;

@@ -571,8 +571,8 @@ namespace PromotSystem
         public PromotEventBodyPromotIDs(PromotDetailFillItem item)
         {
             this.game_id = item.gameInfo.game_id;
-            // Shares the item's resource_ids list rather than copying it.
-            this.resource_ids = item.resource_ids;
+            // A copy: the item refills its own list when it shows another game.
+            this.resource_ids = new List<string>(item.resource_ids);
         }
     }
 

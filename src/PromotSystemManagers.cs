@@ -116,10 +116,10 @@ namespace PromotSystem
 
         PromotPlatformType DetectPromotPlayformType()
         {
-            int platformType = 0;//0 ios 1 android
+            int platformType = 0;//0 android 1 ios
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                _platform = PromotPlatformType.IOS;//for pc ios simulate
+                platformType = (int)PromotPlatformType.IOS;//for pc ios simulate
             }
             return (PromotPlatformType)platformType;
 

@@ -67,9 +67,8 @@ namespace PromotSystem {
 
 
 		static string GetTimeStamp() {
-			// Milliseconds since 1970 are cast to int, which overflows, so the value is wrapped
-			// and is not the real epoch time.
-			return ((int) (DateTime.UtcNow - new DateTime (1970, 1, 1, 0, 0, 0)).TotalMilliseconds).ToString ();
+			// Milliseconds since 1970, as a long: they are far past int's range.
+			return ((long) (DateTime.UtcNow - new DateTime (1970, 1, 1, 0, 0, 0)).TotalMilliseconds).ToString ();
 		}
 
 		static string GetSign(string timeStamp, string bodyjsonData) {
