@@ -22,8 +22,8 @@ namespace PromoServer
 		/// <summary>The server's root url, e.g. http://127.0.0.1:5000; ServerConnector.address takes it.</summary>
 		public string Address { get; }
 
-		/// <summary>Each request's path and body, in the order received.</summary>
-		public List<(string path, string body)> Requests { get; } = new List<(string, string)>();
+		/// <summary>Each request's path, query and body, in the order received.</summary>
+		public List<(string path, string query, string body)> Requests { get; } = new List<(string, string, string)>();
 
 		/// <summary>Starts the server on the port given, or on a free one.</summary>
 		public PromoServer(string dataFolder, int port = 0)
@@ -61,13 +61,13 @@ namespace PromoServer
 			try
 			{
 				string path = context.Request.Url.AbsolutePath;
+				string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+				lock (Requests) Requests.Add((path, context.Request.Url.Query, body));
 				if (context.Request.HttpMethod == "GET" && path.StartsWith("/res/"))
 				{
 					ServeFile(path.Substring("/res/".Length), response);
 					return;
 				}
-				string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-				lock (Requests) Requests.Add((path, body));
 				var query = context.Request.QueryString;
 				JObject answer;
 				if (string.IsNullOrEmpty(query["timestamp"]) || string.IsNullOrEmpty(query["sign"]) || string.IsNullOrEmpty(query["appkey"]))

@@ -139,7 +139,7 @@ namespace UnityEngine
 				Fill(value, obj, owner);
 				return value;
 			}
-			return JsonUtility.FromJson(token.ToString(), type);
+			return JsonUtility.FromJson(token.ToString(Newtonsoft.Json.Formatting.None), type);
 		}
 	}
 }
