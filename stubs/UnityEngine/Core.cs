@@ -61,8 +61,7 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static System.Random random = new System.Random();
-		public static void InitState(int seed) { random = new System.Random(seed); }
+		static readonly System.Random random = new System.Random();
 		/// <summary>max is excluded, unless min equals it.</summary>
 		public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
 		/// <summary>max is included.</summary>
@@ -129,15 +128,12 @@ namespace UnityEngine
 		public static bool autorotateToLandscapeLeft { get; set; }
 		public static bool autorotateToLandscapeRight { get; set; }
 		/// <summary>Rotation to AutoRotation leaves the screen as it is; a fixed one turns it at once.</summary>
-		public static bool autoRotation { get; private set; }
-
 		public static ScreenOrientation orientation
 		{
 			get { return current; }
 			set
 			{
-				autoRotation = value == ScreenOrientation.AutoRotation;
-				if (autoRotation || value == ScreenOrientation.Unknown) return;
+				if (value == ScreenOrientation.AutoRotation || value == ScreenOrientation.Unknown) return;
 				bool landscape = value == ScreenOrientation.LandscapeLeft || value == ScreenOrientation.LandscapeRight;
 				if (landscape != (width > height))
 				{
@@ -154,7 +150,6 @@ namespace UnityEngine
 			width = 1080;
 			height = 1920;
 			current = ScreenOrientation.Portrait;
-			autoRotation = false;
 			autorotateToPortrait = autorotateToPortraitUpsideDown = autorotateToLandscapeLeft = autorotateToLandscapeRight = true;
 		}
 		static Screen() { Reset(); }

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -121,16 +120,6 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
-		{
-			var result = new List<T>();
-			foreach (var go in transform.Subtree())
-			{
-				if (!includeInactive && !go.activeInHierarchy) continue;
-				result.AddRange(go.components.Where(c => !c.destroyed).OfType<T>());
-			}
-			return result.ToArray();
-		}
 	}
 
 	public class Component : Object
@@ -140,7 +129,6 @@ namespace UnityEngine
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 	}
 
 	public class Behaviour : Component
@@ -193,12 +181,6 @@ namespace UnityEngine
 			foreach (var co in coroutines) co.stopped = true;
 			coroutines.Clear();
 		}
-		public void StopCoroutine(Coroutine co)
-		{
-			if (co == null) return;
-			co.stopped = true;
-			coroutines.Remove(co);
-		}
 	}
 
 	public class Transform : Component
@@ -208,8 +190,6 @@ namespace UnityEngine
 
 		public Transform parent { get { return _parent; } set { SetParent(value); } }
 		public Transform root { get { return _parent == null ? this : _parent.root; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public Transform Find(string path)
 		{
 			Transform t = this;

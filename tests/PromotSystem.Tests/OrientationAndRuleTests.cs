@@ -10,13 +10,17 @@ namespace PromotSystem.Tests
 {
 	public class OrientationAndRuleTests
 	{
+		static PromotFullScreenInterstital ShownFullScreenInterstitial(Kit kit)
+		{
+			kit.Started().ShowFullScreenInterstitialAds();
+			return Kit.Find<PromotFullScreenInterstital>();
+		}
+
 		[Fact]
 		public void A_canvas_swaps_its_resolution_and_items_when_the_screen_turns()
 		{
 			using var kit = new Kit();
-			var manager = kit.Started();
-			manager.ShowFullScreenInterstitialAds();
-			var item = Kit.Find<PromotFullScreenInterstital>();
+			var item = ShownFullScreenInterstitial(kit);
 			var orientation = item.GetComponent<PromotCanvasOrientation>();
 			var scaler = item.GetComponent<CanvasScaler>();
 			kit.Frames(40);
@@ -34,9 +38,7 @@ namespace PromotSystem.Tests
 		public void Ignored_orientations_leave_the_canvas_as_it_is_and_tell_listeners_once()
 		{
 			using var kit = new Kit();
-			var manager = kit.Started();
-			manager.ShowFullScreenInterstitialAds();
-			var item = Kit.Find<PromotFullScreenInterstital>();
+			var item = ShownFullScreenInterstitial(kit);
 			var orientation = item.GetComponent<PromotCanvasOrientation>();
 			orientation.detectCanvasOrientation = false;
 			int changes = 0;
