@@ -1,7 +1,6 @@
 // Stand-in of the Unity engine: the frame loop, MonoBehaviour messages and coroutines, and the
 // host calls (run a frame, reset, installed packages) that a host program makes in Unity's place.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

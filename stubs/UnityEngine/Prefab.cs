@@ -106,9 +106,10 @@ namespace UnityEngine
 
 		static void Fill(object target, JObject fields, GameObject owner)
 		{
+			var serialized = JsonUtility.SerializedFields(target.GetType()).ToList();
 			foreach (var prop in fields.Properties())
 			{
-				var field = JsonUtility.SerializedFields(target.GetType()).FirstOrDefault(f => f.Name == prop.Name)
+				var field = serialized.FirstOrDefault(f => f.Name == prop.Name)
 					?? throw new InvalidOperationException(target.GetType().Name + " has no serialized field " + prop.Name);
 				field.SetValue(target, Value(field.FieldType, prop.Value, owner, field.GetValue(target)));
 			}
