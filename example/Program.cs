@@ -23,7 +23,13 @@ static class Program
 		Application.platform = RuntimePlatform.Android;
 		Application.isEditor = false;
 		Application.identifier = "com.example.host";
-		Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "promot-example", "Android", "data", "com.example.host", "cache");
+		// Each run starts as a fresh install, so no resource cached from other data is reused.
+		string player = Path.Combine(Path.GetTempPath(), "promot-example");
+		if (Directory.Exists(player))
+		{
+			Directory.Delete(player, true);
+		}
+		Application.temporaryCachePath = Path.Combine(player, "Android", "data", "com.example.host", "cache");
 		Screen.orientation = ScreenOrientation.Portrait;
 		Screen.width = 1080;
 		Screen.height = 1920;
@@ -107,6 +113,8 @@ static class Program
 		}
 		Report("More games: unpromoted list ended", unpromoted.HasReachEnd, unpromoted.items.Count + " games");
 
+		manager.ShowFullScreenInterstitialAds();
+		fullScreen = UnityEngine.Object.FindObjectOfType<PromotFullScreenInterstital>();
 		var orientation = fullScreen.GetComponent<PromotCanvasOrientation>();
 		Screen.orientation = ScreenOrientation.LandscapeLeft;
 		bool turned = Frames(() => orientation.landscapeStateItems.All(i => i.activeSelf));

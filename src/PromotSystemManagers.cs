@@ -377,7 +377,10 @@ namespace PromotSystem
             }
 
             //clear promot info
-            promotFlag = new PromotResponseBodyPromotFlag();
+            if (forceClearAll)
+            {
+                promotFlag = new PromotResponseBodyPromotFlag();
+            }
             hasRetryRequestPromotFlag = false;
             hasRetryRequestPromotList = false;
             promotGames.Clear();

@@ -129,12 +129,15 @@ namespace PromotSystem.Tests
 		[Fact]
 		public void Expired_resource_urls_reset_the_lists_once_maxExpiresResourceUrlCount_is_reached()
 		{
-			// The three promoted games share banner.png, so all three banner urls have expired.
+			// The three promoted games share banner.png, so all three banner urls have expired. The
+			// soft reset keeps the flag and fetches the list again; once the file is served, the games are back.
 			using var kit = new Kit(data => Resource(data, "g1", PromotResourceType.Banner)["expired"] = true);
 			var manager = kit.manager;
-			kit.Until(() => manager.promotGamesCount == 3);
-			kit.Until(() => kit.Paths("/res/banner.png").Count >= 2 && manager.promotGamesCount == 0);
+			kit.Until(() => kit.Paths("/game/promote/active").Count >= 2);
 			Assert.Single(kit.Paths("/game/promote/enable"));
+			string file = Path.Combine(kit.dataFolder, "promo.json");
+			File.WriteAllText(file, File.ReadAllText(file).Replace("\"expired\": true", "\"expired\": false"));
+			kit.Until(() => manager.promotGamesCount == 3 && manager.IsPromotBannerReady());
 		}
 
 		[Fact]
