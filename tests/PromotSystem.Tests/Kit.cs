@@ -38,9 +38,7 @@ namespace PromotSystem.Tests
 			}
 			if (editData != null)
 			{
-				var data = JObject.Parse(File.ReadAllText(Path.Combine(dataFolder, "promo.json")));
-				editData(data);
-				File.WriteAllText(Path.Combine(dataFolder, "promo.json"), data.ToString());
+				EditData(editData);
 			}
 			Host.Reset();
 			SetStatic(typeof(PromotSystemManagers), "_instance", null);
@@ -54,6 +52,15 @@ namespace PromotSystem.Tests
 			cacheFolder = Path.Combine(cacheRoot ?? root, "cachePromot");
 			server = new PromoServer.PromoServer(dataFolder);
 			ServerConnector.address = server.Address;
+		}
+
+		/// <summary>Edits the server stand-in's promo.json; it is read again on every request.</summary>
+		public void EditData(Action<JObject> edit)
+		{
+			string file = Path.Combine(dataFolder, "promo.json");
+			var data = JObject.Parse(File.ReadAllText(file));
+			edit(data);
+			File.WriteAllText(file, data.ToString());
 		}
 
 		static void SetStatic(Type type, string name, object value)

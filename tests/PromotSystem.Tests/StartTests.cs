@@ -115,8 +115,7 @@ namespace PromotSystem.Tests
 			manager.OpenPromotMoreGames(false);
 			kit.Frames(2);
 			Assert.Single(kit.Paths("/res/icon-g1.png"));
-			string promo = Path.Combine(kit.dataFolder, "promo.json");
-			File.WriteAllText(promo, File.ReadAllText(promo).Replace("\"expired\": true", "\"expired\": false"));
+			kit.EditData(data => Resource(data, "g1", PromotResourceType.Icon)["expired"] = false);
 			kit.Frames(9, 1f);
 			Assert.Single(kit.Paths("/res/icon-g1.png"));
 			kit.Frames(3, 1f);
@@ -135,8 +134,7 @@ namespace PromotSystem.Tests
 			var manager = kit.manager;
 			kit.Until(() => kit.Paths("/game/promote/active").Count >= 2);
 			Assert.Single(kit.Paths("/game/promote/enable"));
-			string file = Path.Combine(kit.dataFolder, "promo.json");
-			File.WriteAllText(file, File.ReadAllText(file).Replace("\"expired\": true", "\"expired\": false"));
+			kit.EditData(data => Resource(data, "g1", PromotResourceType.Banner)["expired"] = false);
 			kit.Until(() => manager.promotGamesCount == 3 && manager.IsPromotBannerReady());
 		}
 
