@@ -132,8 +132,6 @@ namespace UnityEngine
 		{
 			try
 			{
-				var info = ImageInfo.FromStream(new MemoryStream(data));
-				if (info == null) return false;
 				var image = ImageResult.FromMemory(data);
 				width = image.Width;
 				height = image.Height;
