@@ -529,6 +529,7 @@ namespace PromotSystem
         }
     }
 
+    [Serializable]
     public class PromotRequestBodyGameResource
     {
         public string game_id;

@@ -95,10 +95,20 @@ namespace UnityEngine
 			{
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType)) fields.Add(f);
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType) && SerializedType(f.FieldType)) fields.Add(f);
 				}
 			}
 			return fields;
+		}
+
+		// As Unity's serializer: a field of a plain class, or a list or array of one, is kept only
+		// when that class is [Serializable].
+		static bool SerializedType(Type type)
+		{
+			if (type.IsArray) type = type.GetElementType();
+			else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) type = type.GetGenericArguments()[0];
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
+				|| type.Assembly == typeof(Object).Assembly || type.Attributes.HasFlag(TypeAttributes.Serializable);
 		}
 
 		public static string ToJson(object obj) { return JsonConvert.SerializeObject(obj, settings); }
