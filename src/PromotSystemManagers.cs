@@ -1806,9 +1806,10 @@ namespace PromotSystem
 
             if (request.callback != null)
             {
-                // The slice length is clamped so GetRange never reaches past the list end. A
-                // request at an index past the end still gets a single game via the minimum of 1,
-                // as long as the guard above let it through.
+                // The start and the slice length are clamped so GetRange never reaches past the
+                // list end. A request at or past the end of a finished list gets an empty slice,
+                // then the null.
+                startIndex = Mathf.Min(startIndex, unPromotGames.Count);
                 count = Mathf.Clamp(count, 1, unPromotGames.Count - startIndex);
                 List<PromotResponseBodyGameInfoAndResource> games = unPromotGames.GetRange(startIndex, count);
                 try

@@ -41,6 +41,7 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public static float Min(float a, float b) { return a < b ? a : b; }
+		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Abs(int value) { return Math.Abs(value); }
 		public static float Abs(float value) { return Math.Abs(value); }

@@ -80,6 +80,9 @@ namespace PromotSystem.Tests
 			Assert.Equal(new[] { "u9,u10", "null" }, slices);
 			Assert.Equal(new[] { "1", "2", "3", "4" }, kit.Bodies("/game/promote/inactive/list").Select(b => (string)b["page"]));
 			slices.Clear();
+			Assert.True(manager.GetUnPromotGameInfos(owner, Collect, 12).isDone);
+			Assert.Equal(new[] { "", "null" }, slices);
+			slices.Clear();
 			manager.GetUnPromotGameInfos(owner, Collect, 4);
 			Assert.Equal(new[] { "u5,u6,u7,u8" }, slices);
 		}
