@@ -342,8 +342,10 @@ namespace PromotSystem
         public void Init(bool forceClearAll)
         {
             // Stopping the coroutines first keeps old downloads and server callbacks from
-            // finishing into the lists cleared below.
+            // finishing into the lists cleared below. A request stopped so never clears the busy
+            // flag itself, so it is cleared here.
             StopAllCoroutines();
+            ServerConnector.inActioning = false;
             //init cache resource
             if (forceClearAll)
             {

@@ -104,7 +104,7 @@ namespace PromotSystem {
 			get{
 				return _inActioning;
 			}
-			private set{
+			internal set{
 				_inActioning = value;
 			}
 		}
@@ -169,9 +169,11 @@ namespace PromotSystem {
 
 		static IEnumerator Connect<T, T2> (string url, T2 jsonDataPost, System.Action<T> successCallback, System.Action<string> faillCallback, bool checkActioning) where T : PromotResponseBodyMessage {
 
-			// The fail callback is called here, but the request still goes ahead.
+			// While another checked request runs, this one is refused: the fail callback is called
+			// and nothing is sent.
 			if (checkActioning && inActioning) {
 				InvokeAction<string> (faillCallback, "Wait For Last One Request");
+				yield break;
 			}
 
 			if (checkActioning)

@@ -73,6 +73,11 @@ namespace PromotSystem.Tests
 			}
 			kit.Until(() => manager.GetUnPromotGameInfos(owner, Collect, 0).isDone);
 			Assert.Equal("u1,u2,u3,u4", slices.Last());
+			// A second checked request while the first runs is refused, not sent as well.
+			manager.RequestUnPromotListFromServer();
+			manager.RequestUnPromotListFromServer();
+			kit.Frames(1);
+			Assert.Equal(new[] { "1", "2" }, kit.Bodies("/game/promote/inactive/list").Select(b => (string)b["page"]));
 			slices.Clear();
 			request = manager.GetUnPromotGameInfos(owner, Collect, 8);
 			Assert.Empty(slices);

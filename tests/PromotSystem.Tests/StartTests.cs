@@ -136,6 +136,9 @@ namespace PromotSystem.Tests
 			Assert.Single(kit.Paths("/game/promote/enable"));
 			kit.EditData(data => Resource(data, "g1", PromotResourceType.Banner)["expired"] = false);
 			kit.Until(() => manager.promotGamesCount == 3 && manager.IsPromotBannerReady());
+			// The reset stopped an unpromoted page in flight; the list is fetched again all the same.
+			var owner = new GameObject("List");
+			kit.Until(() => manager.GetUnPromotGameInfos(owner, games => { }, 0).isDone);
 		}
 
 		[Fact]
