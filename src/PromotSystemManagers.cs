@@ -825,7 +825,8 @@ namespace PromotSystem
 
         public bool IsPromotResourceReady(PromotResourceType[] resourceTypes)
         {
-            return enablePromot && IsPromotReady(promotBannerResourceReadyGames, GetPromotBannerInfo);
+            PromotResourceReadyInfo target = null;
+            return IsPromotResourceReady(ref target, resourceTypes);
         }
 
         public bool IsPromotResourceReady(ref PromotResourceReadyInfo target, PromotResourceType[] resourceTypes)

@@ -148,6 +148,8 @@ namespace PromotSystem.Tests
 			kit.Until(() => manager.IsPromotInterstitialReady() && manager.IsPromotBannerReady());
 			kit.Frames(30);
 			Assert.False(manager.IsPromotVideoReady());
+			Assert.False(manager.IsPromotResourceReady(new[] { PromotResourceType.Image }));
+			kit.Until(() => manager.IsPromotResourceReady(new[] { PromotResourceType.Icon, PromotResourceType.RectangleHouseAd }));
 
 			var games = new List<PromotResponseBodyGameInfoAndResource> { manager.GetPromotInterstitialInfo() };
 			PromotSystemManagers.CullUnMatchResourceTypesGameList(ref games);
