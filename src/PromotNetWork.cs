@@ -1053,11 +1053,16 @@ namespace PromotSystem
 
         /// <summary>
         /// Clears the cached sprite, bytes and path so nothing from the previous resource is
-        /// reused.
+        /// reused; the old sprite and its texture are destroyed.
         /// </summary>
         public void ResetInfo(PromotResponseBodyResourceInfo resourceInfo)
         {
             this.resourceInfo = resourceInfo;
+            if (_sprite != null)
+            {
+                UnityEngine.Object.Destroy(_sprite.texture);
+                UnityEngine.Object.Destroy(_sprite);
+            }
             _sprite = null;
             data = null;
             _filePath = "";

@@ -126,7 +126,8 @@ namespace UnityEngine
 				}
 				if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
 			}
-			else DestroyComponent((Component)obj);
+			else if (obj is Component c) DestroyComponent(c);
+			else obj.destroyed = true;
 		}
 
 		static void DestroyComponent(Component c)

@@ -68,9 +68,15 @@ namespace PromotSystem.Tests
 			{
 				using (var first = new Kit(cacheRoot: cacheRoot))
 				{
-					first.Started();
+					var manager = first.Started();
 					Assert.Contains("/res/banner.png", first.Paths("/res/"));
 					Assert.Equal(File.ReadAllBytes(Path.Combine(first.dataFolder, "banner.png")), File.ReadAllBytes(Path.Combine(first.cacheFolder, "5_g1-5.png")));
+					// A new md5 for the same resource resets its loader and destroys the old picture.
+					var info = manager.GetPromotBannerInfo().GetResource(PromotResourceType.Banner, true);
+					var sprite = manager.GetResourceLoader(false, info).GetSprite();
+					manager.GetResourceLoader(false, new PromotResponseBodyResourceInfo { resource_id = info.resource_id, resource_type = info.resource_type, url = info.url, md5 = "changed" });
+					first.Frames(1);
+					Assert.True(sprite == null && sprite.texture == null);
 				}
 				using var second = new Kit(cacheRoot: cacheRoot);
 				Assert.True(second.Started().IsPromotBannerReady());
