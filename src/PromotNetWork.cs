@@ -419,11 +419,15 @@ namespace PromotSystem
                 {
                     try
                     {
-                        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                        AndroidJavaObject ca = jc.GetStatic<AndroidJavaObject>("currentActivity");
-                        // A package with a launch intent counts as installed; one without a
-                        // launcher activity reads as not installed.
-                        isInstalled = ca.Call<AndroidJavaObject>("getPackageManager").Call<AndroidJavaObject>("getLaunchIntentForPackage", targetUrl) != null;
+                        using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+                        using (AndroidJavaObject ca = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+                        using (AndroidJavaObject pm = ca.Call<AndroidJavaObject>("getPackageManager"))
+                        using (AndroidJavaObject intent = pm.Call<AndroidJavaObject>("getLaunchIntentForPackage", targetUrl))
+                        {
+                            // A package with a launch intent counts as installed; one without a
+                            // launcher activity reads as not installed.
+                            isInstalled = intent != null;
+                        }
                     }
                     catch (Exception e)
                     {

@@ -1488,7 +1488,7 @@ namespace PromotSystem
         {
             if (item.resource_ids.Count <= 0)
             {
-                PromotDebug.LogError(string.Format(item.gameInfo.name + " -> Null Promot Event Resource Ids of {0}, ", item.gameInfo.name), item.gameObject);
+                PromotDebug.LogError(string.Format("{0} -> Null Promot Event Resource Ids of {0}, ", item.gameInfo.name), item.gameObject);
                 return;
             }
             currentEventIds.Add(new PromotEventBodyPromotIDs(item));

@@ -51,9 +51,11 @@ namespace PromotSystem {
 			string returnValue = "";
 			try
 			{
-				SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
-				Byte[] inputBytes = ASCIIEncoding.UTF8.GetBytes(input);
-				returnValue=BitConverter.ToString(sha1.ComputeHash(inputBytes));
+				using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
+				{
+					Byte[] inputBytes = ASCIIEncoding.UTF8.GetBytes(input);
+					returnValue=BitConverter.ToString(sha1.ComputeHash(inputBytes));
+				}
 				returnValue = returnValue.Replace ("-", "");
 				returnValue = returnValue.ToLower ();
 			}
@@ -228,9 +230,10 @@ namespace PromotSystem {
 				PromotDebug.LogError("Connect " + url + ", Exception:" + e.Message);
 			} finally {
 				// Clears the busy flag even when handling throws, so later checked requests are
-				// not blocked.
+				// not blocked, and releases the request.
 				if (checkActioning)
 					inActioning = false;
+				www.Dispose();
 			}
 		}
 

@@ -22,7 +22,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>GET, or POST when given a body, through HttpClient; "file:///" urls read the file.</summary>
-	public class WWW
+	public class WWW : IDisposable
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		readonly Task task;
@@ -62,6 +62,7 @@ namespace UnityEngine
 		}
 
 		internal void WaitUntilDone() { task.Wait(); }
+		public void Dispose() { }
 	}
 
 	/// <summary>Public and [SerializeField] fields only, enums as numbers, through Newtonsoft.Json.</summary>
@@ -108,7 +109,7 @@ namespace UnityEngine
 			if (type.IsArray) type = type.GetElementType();
 			else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) type = type.GetGenericArguments()[0];
 			return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
-				|| type.Assembly == typeof(Object).Assembly || type.Attributes.HasFlag(TypeAttributes.Serializable);
+				|| type.Assembly == typeof(Object).Assembly || type.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		public static string ToJson(object obj) { return JsonConvert.SerializeObject(obj, settings); }
@@ -165,7 +166,7 @@ namespace UnityEngine
 
 	/// <summary>Stand-in of the Android device: its activity and package manager, which knows the
 	/// packages listed in Host.installedPackages. Off Android it throws, as off a device.</summary>
-	public class AndroidJavaObject
+	public class AndroidJavaObject : IDisposable
 	{
 		protected readonly string className;
 		public AndroidJavaObject(string className)
@@ -187,6 +188,7 @@ namespace UnityEngine
 			if (fieldName != "currentActivity") throw new InvalidOperationException("No field " + fieldName + " on " + className);
 			return (T)(object)new AndroidJavaObject("android.app.Activity");
 		}
+		public void Dispose() { }
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject
