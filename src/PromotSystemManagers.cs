@@ -575,7 +575,7 @@ namespace PromotSystem
             {
                 // A cached copy on disk is preferred over the remote url. The file path is turned
                 // into a file URI so WWW can read it.
-                url = "file:///" + url;
+                url = PromotCache.filePathHead + url;
             }
             WWW wwwing = new WWW(url);
             yield return wwwing;
@@ -775,7 +775,7 @@ namespace PromotSystem
             }
             else
             {
-                RequestPromotListFail("Has Disable Promot");
+                RequestPromotListFail(PromotDebug.HasDisablePromot);
             }
         }
 
@@ -1134,12 +1134,12 @@ namespace PromotSystem
                 }
                 else
                 {
-                    RequestUnPromotListFail("Has Reach The End");
+                    RequestUnPromotListFail(PromotDebug.HasReachTheEnd);
                 }
             }
             else
             {
-                RequestUnPromotListFail("Has Disable Promot");
+                RequestUnPromotListFail(PromotDebug.HasDisablePromot);
             }
         }
 
@@ -1329,7 +1329,7 @@ namespace PromotSystem
             }
             else
             {
-                RequestAdditionResourceFail("Has Disable Promot");
+                RequestAdditionResourceFail(PromotDebug.HasDisablePromot);
             }
         }
 

@@ -174,7 +174,7 @@ namespace PromotSystem {
 			// While another checked request runs, this one is refused: the fail callback is called
 			// and nothing is sent.
 			if (checkActioning && inActioning) {
-				InvokeAction<string> (faillCallback, "Wait For Last One Request");
+				InvokeAction<string> (faillCallback, PromotDebug.WaitForLastOneRequest);
 				yield break;
 			}
 
