@@ -42,9 +42,9 @@ namespace PromotSystem
 					// On Android the path is cut at "Android" so several games can share one
 					// "cachePromot/" folder; if "Android" is not found, the app's own cache is
 					// used.
-					var ttl = _CachesDir.IndexOf("Android");
-					if (ttl != -1) {
-						_CachesDir = _CachesDir.Substring(0, ttl);
+					var androidIndex = _CachesDir.IndexOf("Android");
+					if (androidIndex != -1) {
+						_CachesDir = _CachesDir.Substring(0, androidIndex);
 						_CachesDir += "cachePromot/";
 					}
 				} else {
@@ -59,7 +59,7 @@ namespace PromotSystem
 
 					// Listing the files checks that the folder can really be read; if this or the
 					// create throws, the app's own cache folder is used instead.
-					var files = Directory.GetFiles(CachesDir);
+					Directory.GetFiles(CachesDir);
 
 				} catch (System.Exception ex) {
 					PromotSystem.PromotDebug.LogError ("PromotCache --> Common CacheFolder:" + _CachesDir + " Access Denied! --> Use Self Cache Folder:" + SelfCacheDir);
@@ -124,7 +124,7 @@ namespace PromotSystem
 
 		public static bool CheckCachesDirFileExit(string fileName) {
 			bool isExit;
-			var path = CheckCachesDirFileExit (fileName, out isExit);
+			CheckCachesDirFileExit (fileName, out isExit);
 
 			return isExit;
 		}
@@ -132,9 +132,7 @@ namespace PromotSystem
 
 		public static string CheckCachesDirFileExitPath(string fileName) {
 			bool isExit;
-			var path = CheckCachesDirFileExit (fileName, out isExit);
-
-			return path;
+			return CheckCachesDirFileExit (fileName, out isExit);
 		}
 		/// <summary>
 		/// Returns the full path only when the file exists, otherwise String.Empty; errors are
@@ -164,7 +162,7 @@ namespace PromotSystem
 			var paths = Directory.GetFiles (CachesDir);
 			var videos = new List<FileInfo> ();
 			var images = new List<FileInfo> ();
-			var videoHeader = (4).ToString() + "_";
+			var videoHeader = ((int)PromotResourceType.ShortVideo).ToString() + "_";
 			foreach (var item in paths) {
 				FileInfo info = new FileInfo (item);
 				if(item.Substring(CachesDir.Length).StartsWith(videoHeader)){
