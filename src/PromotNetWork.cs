@@ -1042,11 +1042,11 @@ namespace PromotSystem
             // Sixteen bytes of two digits each already give 32 characters, so this padding never
             // changes the string.
             fileMd5 = fileMd5.PadLeft(32, '0');
-            bool wrongFlag = string.Equals(fileMd5Value, fileMd5);
-            if (!wrongFlag) {
+            bool isMatch = string.Equals(fileMd5Value, fileMd5);
+            if (!isMatch) {
                 PromotDebug.LogError(string.Format("FileMD5:{0}, current md5 {1}", fileMd5Value, fileMd5));
             }
-            return wrongFlag;
+            return isMatch;
         }
 
         public PromotResourceInfoLoader(PromotResponseBodyResourceInfo resourceInfo)

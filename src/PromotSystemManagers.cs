@@ -108,20 +108,20 @@ namespace PromotSystem
             {
                 if (_platform == PromotPlatformType.Unknown)
                 {
-                    _platform = DetectPromotPlayformType();
+                    _platform = DetectPromotPlatformType();
                 }
                 return _platform;
             }
         }
 
-        PromotPlatformType DetectPromotPlayformType()
+        PromotPlatformType DetectPromotPlatformType()
         {
-            int platformType = 0;//0 android 1 ios
+            PromotPlatformType platformType = PromotPlatformType.Android;
             if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                platformType = (int)PromotPlatformType.IOS;//for pc ios simulate
+                platformType = PromotPlatformType.IOS;//for pc ios simulate
             }
-            return (PromotPlatformType)platformType;
+            return platformType;
 
         }
         [SerializeField]

@@ -44,7 +44,7 @@ namespace PromotSystem {
 			input = input.Replace (" ", "");
 			List<char> chars = new List<char>(input);
 			chars.Sort(delegate(char a, char b) {
-				return (int) a - (int) b;
+				return a - b;
 			});
 
 			input = new string (chars.ToArray ());
