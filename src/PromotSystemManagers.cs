@@ -1642,15 +1642,15 @@ namespace PromotSystem
             // is ready yet.
             if (requireReady || readyGames.Count > 0)//interal
             {
-                return GetRandomGamsInfo(readyGames, cullItem);
+                return GetRandomGameInfo(readyGames, cullItem);
             }
             else
             {
-                return GetRandomGamsInfo(allGames, cullItem);
+                return GetRandomGameInfo(allGames, cullItem);
             }
         }
 
-        static PromotResponseBodyGameInfoAndResource GetRandomGamsInfo(List<PromotResponseBodyGameInfoAndResource> games, PromotResponseBodyGameInfoAndResource cullItem)
+        static PromotResponseBodyGameInfoAndResource GetRandomGameInfo(List<PromotResponseBodyGameInfoAndResource> games, PromotResponseBodyGameInfoAndResource cullItem)
         {
             if (games == null || games.Count < 1)
             {
